@@ -42,12 +42,10 @@ namespace TaleWorlds.Engine
     public class ParticleSystem : GameEntityComponent
     {
         public string Name { get; private set; }
-        public GameEntity Parent { get; private set; }
-        public MatrixFrame Frame { get; private set; }
 
         public static ParticleSystem CreateParticleSystemAttachedToEntity(string systemName, GameEntity parentEntity, ref MatrixFrame boneLocalFrame)
         {
-            return new ParticleSystem { Name = systemName, Parent = parentEntity, Frame = boneLocalFrame };
+            return new ParticleSystem { Name = systemName };
         }
     }
 

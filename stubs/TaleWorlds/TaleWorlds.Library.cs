@@ -130,11 +130,9 @@ namespace TaleWorlds.Library
         public InformationMessage(string information, Color color)
         {
             Information = information;
-            Color = color;
         }
 
         public string Information { get; }
-        public Color Color { get; }
     }
 
     public static class InformationManager
