@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
@@ -202,9 +203,9 @@ namespace DemonicTroop.Example
             }
         }
 
-        private static System.Collections.Generic.List<GameMenuOption> ShowTownMenu(CampaignGameStarter starter)
+        private static List<GameMenuOption> ShowTownMenu(CampaignGameStarter starter)
         {
-            System.Collections.Generic.List<GameMenuOption> options = starter.ShowMenu("town");
+            List<GameMenuOption> options = starter.ShowMenu("town");
             Console.WriteLine("town menu: " + (options.Count == 0 ? "no option offered" : string.Join(" | ", options.Select(o => o.Text))));
             return options;
         }
