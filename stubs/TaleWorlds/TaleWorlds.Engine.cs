@@ -24,18 +24,17 @@ namespace TaleWorlds.Engine
         public float Radius { get; private set; }
         public float Intensity { get; set; }
         public Vec3 LightColor { get; set; }
-        public float FlickerMagnitude { get; private set; }
-        public float FlickerInterval { get; private set; }
 
         public static Light CreatePointLight(float lightRadius)
         {
             return new Light { Radius = lightRadius };
         }
 
+        /// <summary>
+        /// Flicker is only drawn, and nothing is drawn here.
+        /// </summary>
         public void SetLightFlicker(float magnitude, float interval)
         {
-            FlickerMagnitude = magnitude;
-            FlickerInterval = interval;
         }
     }
 
