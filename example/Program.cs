@@ -152,9 +152,9 @@ namespace DemonicTroop.Example
 
         private static void Shoot(Mission mission, Agent shooter)
         {
-            MissionWeapon bolts = shooter.Equipment[EquipmentIndex.WeaponItemBeginSlot].AmmoWeapon;
             int missiles = mission.Missiles.Count();
             mission.ShootMissile(shooter, EquipmentIndex.WeaponItemBeginSlot, new Vec3(0f, 60f, 2f));
+            MissionWeapon bolts = shooter.Equipment[EquipmentIndex.WeaponItemBeginSlot].AmmoWeapon;
             Console.WriteLine("shot: {0} missile(s) in flight, {1} {2} left", mission.Missiles.Count() - missiles, bolts.Amount, bolts.CurrentUsageItem.Item.Name);
             missiles = mission.Missiles.Count();
             int volley = 0;

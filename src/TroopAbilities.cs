@@ -206,6 +206,10 @@ namespace DemonicTroop
                 return;
             }
             ammoWeapon.SetRandomGlossMultiplier(2);
+            // The mark is set on a copy, so the marked stack goes back into the weapon's slot.
+            MissionWeapon weapon = shooterAgent.Equipment[weaponIndex];
+            weapon.AmmoWeapon = ammoWeapon;
+            shooterAgent.Equipment[weaponIndex] = weapon;
             short amount = ammoWeapon.Amount;
             if (ammoWeapon.CurrentUsageItem.WeaponClass == WeaponClass.Bolt)
             {

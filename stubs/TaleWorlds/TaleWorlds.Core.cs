@@ -88,20 +88,29 @@ namespace TaleWorlds.Core
     }
 
     /// <summary>
-    /// A weapon or stack as an agent holds it; a reference, so a mark set on it stays on the stack.
+    /// A weapon or stack as an agent holds it; a value, so a copy keeps its own amount and mark.
     /// </summary>
-    public class MissionWeapon
+    public struct MissionWeapon
     {
-        public MissionWeapon(ItemObject item, short amount)
+        // A launcher's load; an array, as a value cannot hold one of its own kind.
+        private MissionWeapon[] _ammoWeapon;
+
+        public MissionWeapon(ItemObject item, short amount) : this()
         {
             CurrentUsageItem = item.WeaponComponent;
             Amount = amount;
+            GlossMultiplier = 1f;
         }
 
+        internal bool IsEmpty => CurrentUsageItem == null;
         public WeaponComponentData CurrentUsageItem { get; }
-        public MissionWeapon AmmoWeapon { get; internal set; }
+        public MissionWeapon AmmoWeapon
+        {
+            get => _ammoWeapon == null ? default(MissionWeapon) : _ammoWeapon[0];
+            set => _ammoWeapon = new[] { value };
+        }
         public short Amount { get; internal set; }
-        public float GlossMultiplier { get; private set; } = 1f;
+        public float GlossMultiplier { get; private set; }
 
         public void SetRandomGlossMultiplier(int seed)
         {

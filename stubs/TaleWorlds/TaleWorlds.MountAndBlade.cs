@@ -186,8 +186,18 @@ namespace TaleWorlds.MountAndBlade
         /// </summary>
         public Missile ShootMissile(Agent shooterAgent, EquipmentIndex weaponIndex, Vec3 velocity)
         {
-            MissionWeapon round = shooterAgent.Equipment[weaponIndex].AmmoWeapon ?? shooterAgent.Equipment[weaponIndex];
+            MissionWeapon weapon = shooterAgent.Equipment[weaponIndex];
+            MissionWeapon round = weapon.AmmoWeapon.IsEmpty ? weapon : weapon.AmmoWeapon;
             round.Amount--;
+            if (weapon.AmmoWeapon.IsEmpty)
+            {
+                weapon = round;
+            }
+            else
+            {
+                weapon.AmmoWeapon = round;
+            }
+            shooterAgent.Equipment[weaponIndex] = weapon;
             Missile missile = new Missile(shooterAgent, new MissionWeapon(round.CurrentUsageItem.Item, 1), shooterAgent.Position);
             _missiles.Add(missile);
             foreach (MissionBehaviour behaviour in Behaviours)
@@ -320,9 +330,10 @@ namespace TaleWorlds.MountAndBlade
             for (int slot = 0; slot < 4; slot++)
             {
                 MissionWeapon launcher = Equipment[(EquipmentIndex)slot];
-                if (launcher?.CurrentUsageItem.AmmoClass != null)
+                if (launcher.CurrentUsageItem?.AmmoClass != null)
                 {
-                    launcher.AmmoWeapon = Enumerable.Range(0, 4).Select(i => Equipment[(EquipmentIndex)i]).FirstOrDefault(w => w?.CurrentUsageItem.WeaponClass == launcher.CurrentUsageItem.AmmoClass);
+                    launcher.AmmoWeapon = Enumerable.Range(0, 4).Select(i => Equipment[(EquipmentIndex)i]).FirstOrDefault(w => w.CurrentUsageItem?.WeaponClass == launcher.CurrentUsageItem.AmmoClass);
+                    Equipment[(EquipmentIndex)slot] = launcher;
                 }
             }
         }
@@ -338,7 +349,7 @@ namespace TaleWorlds.MountAndBlade
         public AgentState State { get; internal set; } = AgentState.Active;
         public MissionEquipment Equipment { get; } = new MissionEquipment();
         public MBAgentVisuals AgentVisuals { get; } = new MBAgentVisuals();
-        public MissionWeapon WieldedWeapon => _wieldedSlot < 0 ? null : Equipment[(EquipmentIndex)_wieldedSlot];
+        public MissionWeapon WieldedWeapon => _wieldedSlot < 0 ? default(MissionWeapon) : Equipment[(EquipmentIndex)_wieldedSlot];
 
         public bool IsActive() => State == AgentState.Active;
 
@@ -356,7 +367,7 @@ namespace TaleWorlds.MountAndBlade
         /// </summary>
         public void WieldInitialWeapons()
         {
-            _wieldedSlot = Enumerable.Range(0, 4).FirstOrDefault(i => Equipment[(EquipmentIndex)i] != null);
+            _wieldedSlot = Enumerable.Range(0, 4).FirstOrDefault(i => !Equipment[(EquipmentIndex)i].IsEmpty);
         }
 
         public GameEntity GetWeaponEntityFromEquipmentSlot(EquipmentIndex slotIndex) => _weaponEntities[(int)slotIndex];
