@@ -229,17 +229,22 @@ namespace DemonicTroop
         {
             bool MutateUI = false;
             //  cost
-            int H = MobileParty.MainParty.PrisonRoster.TotalManCount - MobileParty.MainParty.PrisonRoster.TotalHeroes;
+            int H = 0;
+            foreach (TroopRosterElement It in MobileParty.MainParty.PrisonRoster)
+            {
+                if (FindDemon(It))
+                {
+                    H += It.Number;
+                }
+            }
 
             if (config != null && config.NormalTroops)
             {
                 foreach (TroopRosterElement It in MobileParty.MainParty.MemberRoster)
                 {
-                    // Regular troops are counted per roster element, not per head, so a stack of
-                    // 10 adds only 1.
                     if (FindDemon(It))
                     {
-                        H++;
+                        H += It.Number;
                     }
                 }
             }

@@ -88,9 +88,9 @@ namespace DemonicTroop.Tests
         public void TransmuteReplacesHumansWithHachimanTroopsForTheCost()
         {
             Host.Load();
-            // 8 Looters by head, less no hero, and the Recruit stack as one element: 9 x 100.
+            // 8 Looters and 10 Recruits by head, heroes and Hachiman troops left out: 18 x 100.
             GameMenuOption option = VisitTown(3, 5000, 10, 2, 8).Single();
-            Assert.Equal("Transmute all Humans (900{GOLD_ICON}) ", option.Text.ToString());
+            Assert.Equal("Transmute all Humans (1800{GOLD_ICON}) ", option.Text.ToString());
             Settlement town = Settlement.CurrentSettlement;
             TextWriter console = Console.Out;
             StringWriter shown = new StringWriter();
@@ -106,8 +106,8 @@ namespace DemonicTroop.Tests
 
             // 18 removed at tier 3: 18 x 0.7 = 12.6, truncated.
             Assert.Contains("transmuted 12 Humans", shown.ToString());
-            Assert.Equal(4100, Hero.MainHero.Gold);
-            Assert.Equal(900, town.Gold);
+            Assert.Equal(3200, Hero.MainHero.Gold);
+            Assert.Equal(1800, town.Gold);
             Assert.Equal("town", GameMenu.CurrentMenuId);
             Assert.Equal(new[] { "Lord" }, MobileParty.MainParty.PrisonRoster.Select(e => e.Character.Name.ToString()));
             TroopRoster members = MobileParty.MainParty.MemberRoster;

@@ -175,7 +175,6 @@ namespace TaleWorlds.CampaignSystem
         private readonly List<TroopRosterElement> _elements = new List<TroopRosterElement>();
 
         public int TotalManCount => _elements.Sum(e => e.Number);
-        public int TotalHeroes => _elements.Where(e => e.Character.IsHero).Sum(e => e.Number);
 
         public void AddToCounts(CharacterObject character, int count)
         {
