@@ -211,7 +211,7 @@ namespace DemonicTroop
 
         /// <summary>
         /// The fraction is 0.4 + 0.1 per clan tier, capped at 1.0. Tier 3 gives 0.7, so 20 removed
-        /// yields 14. The result is truncated but never below 1.
+        /// yields 14. The result is truncated but never below 1 when any were removed.
         /// </summary>
         private static int CheckMutateLimits(int M)
         {
@@ -219,7 +219,7 @@ namespace DemonicTroop
             float C = (Hero.MainHero.Clan.Tier * 0.1f) + 0.4f;
             float P = Math.Min(1.0f, C);
             // Casting to int truncates, e.g. 7 * 0.4 = 2.8 becomes 2.
-            return (int)Math.Max(M * P, 1);
+            return M > 0 ? (int)Math.Max(M * P, 1) : 0;
 
         }
 

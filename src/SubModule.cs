@@ -31,11 +31,12 @@ namespace DemonicTroop
                 XmlSerializer deserializer = new XmlSerializer(typeof(ConfigParam));
 
 
-                TextReader textReader = new StreamReader(BasePath.Name + "Modules/DemonicTroop/config.xml");
-                // DTDs and external resolution are disabled while parsing.
-                config = (ConfigParam)deserializer.Deserialize(XmlReader.Create(textReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
-                // The reader is not closed if Deserialize throws.
-                textReader.Close();
+                using (TextReader textReader = new StreamReader(BasePath.Name + "Modules/DemonicTroop/config.xml"))
+                {
+                    // DTDs and external resolution are disabled while parsing.
+                    config = (ConfigParam)deserializer.Deserialize(XmlReader.Create(textReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
+                    textReader.Close();
+                }
                 if (config.DebugOutput)
                 {
                     LogHelper.WriteToFile("Demonic Troop start", "Fin lecture ", "*");

@@ -160,8 +160,8 @@ namespace DemonicTroop
                         {
                             if (machinGun.ShootTimer.Check(false))
                             {
-                                Mission.Current.AddCustomMissile(machinGun.agt, machinGun.ammo, machinGun.pos, machinGun.dir, machinGun.ori, machinGun.bspeed, machinGun.speed, machinGun.Rigd, null, machinGun.idx);
                                 Shoot.Remove(machinGun);
+                                Mission.Current.AddCustomMissile(machinGun.agt, machinGun.ammo, machinGun.pos, machinGun.dir, machinGun.ori, machinGun.bspeed, machinGun.speed, machinGun.Rigd, null, machinGun.idx);
                             }
                         }
                     }
@@ -310,9 +310,7 @@ namespace DemonicTroop
                 {
                     if (config.DebugOutput)
                     {
-                        // This logs the last missile stored on the instance, which may not be the
-                        // one matched here.
-                        LogHelper.WriteToFile(string.Format("Missile position : {0} ", this._Missile.GetPosition()), "OnAgentShootMissile", "*");
+                        LogHelper.WriteToFile(string.Format("Missile position : {0} ", missile.GetPosition()), "OnAgentShootMissile", "*");
                     }
                     Kensei kensei = new Kensei
                     {
