@@ -64,21 +64,20 @@ namespace DemonicTroop
         }
 
         /// <summary>
-        /// Despite the names, these hold item and troop display names, not hash codes; "*" stays if
-        /// nothing matches.
+        /// Item and troop display names; "*" stays if nothing matches.
         /// </summary>
-        private string daggerHashCode = "*";
-        private string kenseiHashCode = "*";
-        private string YabusameHashCode = "*";
-        private string AmmoCBHashCode = "*";
+        private string daggerName = "*";
+        private string kenseiName = "*";
+        private string YabusameName = "*";
+        private string AmmoCBName = "*";
 
         public override void OnMissionBehaviourInitialize(Mission mission)
         {
             // These values are rescanned at every mission start. For troops, the last matching
             // name wins.
-            getHashCodes();
+            getNames();
 
-            mission.AddMissionBehaviour(new TroopAbilities(config, daggerHashCode, kenseiHashCode, AmmoCBHashCode, YabusameHashCode));
+            mission.AddMissionBehaviour(new TroopAbilities(config, daggerName, kenseiName, AmmoCBName, YabusameName));
 
             if (config.DebugOutput)
             {
@@ -87,7 +86,7 @@ namespace DemonicTroop
 
         }
 
-        private void getHashCodes()
+        private void getNames()
         {
             foreach (ItemObject item in ItemObject.All)
             {
@@ -95,10 +94,10 @@ namespace DemonicTroop
                 if (item.Name.ToString() == "Demonic_TP_Dagger")
                 {
 
-                    daggerHashCode = item.Name.ToString();
+                    daggerName = item.Name.ToString();
                     if (config.DebugOutput)
                     {
-                        LogHelper.WriteToFile("Dagger Hashcode :" + daggerHashCode, "getHashCodes", "*");
+                        LogHelper.WriteToFile("Dagger Hashcode :" + daggerName, "getHashCodes", "*");
                     }
                 }
                 else
@@ -107,10 +106,10 @@ namespace DemonicTroop
                 if (item.Name.ToString() == "Yabusame crossbow bolt")
                 {
 
-                    AmmoCBHashCode = item.Name.ToString();
+                    AmmoCBName = item.Name.ToString();
                     if (config.DebugOutput)
                     {
-                        LogHelper.WriteToFile("Ammo CB Hashcode :" + AmmoCBHashCode, "getHashCodes", "*");
+                        LogHelper.WriteToFile("Ammo CB Hashcode :" + AmmoCBName, "getHashCodes", "*");
                     }
                 }
                 }
@@ -127,15 +126,15 @@ namespace DemonicTroop
                     // name.
                     if (name.Contains("Kensei"))
                     {
-                        kenseiHashCode = character.Name.ToString();
-                        LogHelper.WriteToFile("Demonic troop : " + name + " Hashcode " + kenseiHashCode, "getHashCodes", "*");
+                        kenseiName = character.Name.ToString();
+                        LogHelper.WriteToFile("Demonic troop : " + name + " Hashcode " + kenseiName, "getHashCodes", "*");
                     }
                     else
                     {
                         if (name.Contains("Yabusame"))
                         {
-                            YabusameHashCode = character.Name.ToString();
-                            LogHelper.WriteToFile("Demonic troop : " + name + " Hashcode " + YabusameHashCode, "getHashCodes", "*");
+                            YabusameName = character.Name.ToString();
+                            LogHelper.WriteToFile("Demonic troop : " + name + " Hashcode " + YabusameName, "getHashCodes", "*");
                         }
                     }
                 }

@@ -21,13 +21,13 @@ namespace DemonicTroop
 		/// The four names are compared by exact string match against agent names and item names;
 		/// they are stored in static fields, so the last constructed instance decides them for all.
 		/// </summary>
-		public TroopAbilities(ConfigParam skills, string daggerHC, string troopHC, string ammoHC, string troopHC_CB)
+		public TroopAbilities(ConfigParam skills, string daggerName, string troopName, string ammoName, string troopName_CB)
         {
 			config = skills;
-			_troopHC = troopHC;
-			_daggerHC = daggerHC;
-			_ammoHC = ammoHC;
-			_troopHC_CB = troopHC_CB;
+			_troopName = troopName;
+			_daggerName = daggerName;
+			_ammoName = ammoName;
+			_troopName_CB = troopName_CB;
 		}
         /// <summary>
         /// Light strength depends on scene time when first ticked: between hours 6 and 20 the light
@@ -195,7 +195,7 @@ namespace DemonicTroop
         private void ShotArbalete(Agent shooterAgent, EquipmentIndex weaponIndex, Vec3 position, Vec3 velocity, Mat3 orientation, bool hasRigidBody, int forcedMissileIndex)
         {
             MissionWeapon ammoWeapon = shooterAgent.Equipment[weaponIndex].AmmoWeapon;
-            if (ammoWeapon.CurrentUsageItem.Item.Name.ToString() != _ammoHC)
+            if (ammoWeapon.CurrentUsageItem.Item.Name.ToString() != _ammoName)
             {
                 return;
             }
@@ -257,16 +257,16 @@ namespace DemonicTroop
                 {
                     return;
                 }
-                if (shooterAgent.Name.ToString() == _troopHC_CB)
+                if (shooterAgent.Name.ToString() == _troopName_CB)
                 {
                     ShotArbalete(shooterAgent, weaponIndex, position, velocity, orientation, hasRigidBody, forcedMissileIndex);
                     return;
                 }
-                if (shooterAgent.Name.ToString() != _troopHC)
+                if (shooterAgent.Name.ToString() != _troopName)
                 {
                     return;
                 }
-                if (shooterAgent.Equipment[weaponIndex].CurrentUsageItem.Item.Name.ToString() != _daggerHC)
+                if (shooterAgent.Equipment[weaponIndex].CurrentUsageItem.Item.Name.ToString() != _daggerName)
                 {
                     return;
                 }
@@ -306,7 +306,7 @@ namespace DemonicTroop
                 Mission.Missile missile;
                 // The teleport happens only for a dagger recorded by OnAgentShootMissile, and the
                 // record is removed afterward so each throw teleports once.
-                if (attackerAgent.Name.ToString() == _troopHC && this.missile.TryGetValue(attackerAgent.Index, out missile))
+                if (attackerAgent.Name.ToString() == _troopName && this.missile.TryGetValue(attackerAgent.Index, out missile))
                 {
                     if (config.DebugOutput)
                     {
@@ -401,7 +401,7 @@ namespace DemonicTroop
         /// </summary>
         public override void OnEarlyAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
         {
-            if (affectedAgent.Name.ToString() == _troopHC)
+            if (affectedAgent.Name.ToString() == _troopName)
             {
                 ProcessKeyValue(affectedAgent.Index);
             }
@@ -517,10 +517,10 @@ namespace DemonicTroop
         private static float _Intensity;
         private static float _Radius;
         private Mission.Missile _Missile;
-        private static string _daggerHC;
-        private static string _troopHC;
-        private static string _ammoHC;
-        private static string _troopHC_CB;
+        private static string _daggerName;
+        private static string _troopName;
+        private static string _ammoName;
+        private static string _troopName_CB;
         private IDictionary<int, Mission.Missile> missile = new Dictionary<int, Mission.Missile>();
         public class Kensei
         {
