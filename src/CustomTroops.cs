@@ -21,9 +21,9 @@ namespace DemonicTroop
     {
         static ConfigParam config;
 
-        public CustomTroops(ConfigParam skills)
+        public CustomTroops(ConfigParam settings)
         {
-            config = skills;
+            config = settings;
         }
 
 

@@ -21,9 +21,9 @@ namespace DemonicTroop
 		/// The four names are compared by exact string match against agent names and item names;
 		/// they are stored in static fields, so the last constructed instance decides them for all.
 		/// </summary>
-		public TroopAbilities(ConfigParam skills, string daggerName, string troopName, string ammoName, string troopName_CB)
+		public TroopAbilities(ConfigParam settings, string daggerName, string troopName, string ammoName, string troopName_CB)
         {
-			config = skills;
+			config = settings;
 			_troopName = troopName;
 			_daggerName = daggerName;
 			_ammoName = ammoName;
