@@ -33,7 +33,7 @@ namespace DemonicTroop
         /// Light strength depends on scene time when first ticked: between hours 6 and 20 the light
         /// uses intensity 7 and radius 10, otherwise intensity 4 and radius 5.
         /// </summary>
-        private void Initilize()
+        private void Initialize()
         {
             float timeOfDay = Mission.Current.Scene.TimeOfDay;
             if (timeOfDay > 6f && timeOfDay < 20f)
@@ -82,16 +82,16 @@ namespace DemonicTroop
                 Skeleton skl = agent.AgentVisuals.GetSkeleton();
                 // One flame emitter per 15 length units, rounded: a weapon of length 100 gives 7,
                 // and the loop below places 6 of them, starting at index 1.
-                int num = (int)Math.Round((double)(wielded.GetWeaponStatsData()[0].WeaponLength / 15f));
-                WeaponOnFire(agent, EquipmentIndex.WeaponItemBeginSlot, skl, num);
-                WeaponOnFire(agent, EquipmentIndex.Weapon1, skl, num);
+                int flameCount = (int)Math.Round((double)(wielded.GetWeaponStatsData()[0].WeaponLength / 15f));
+                WeaponOnFire(agent, EquipmentIndex.WeaponItemBeginSlot, skl, flameCount);
+                WeaponOnFire(agent, EquipmentIndex.Weapon1, skl, flameCount);
             }
         }
         /// <summary>
         /// Attaches a column of burning particles to the weapon in the given slot, spaced 0.1
         /// apart, bound to the main hand for the first slot and the off hand otherwise.
         /// </summary>
-        private void WeaponOnFire(Agent agent, EquipmentIndex wpnIndex, Skeleton skl, int num)
+        private void WeaponOnFire(Agent agent, EquipmentIndex wpnIndex, Skeleton skl, int flameCount)
         {
             GameEntity weaponEntityFromEquipmentSlot = agent.GetWeaponEntityFromEquipmentSlot(wpnIndex);
             if (skl != null)
@@ -100,8 +100,8 @@ namespace DemonicTroop
                 Light light = Light.CreatePointLight(0.5f);
                 light.Intensity = _Intensity;
                 light.LightColor = new Vec3(255f, 239f, 99f);
-                // When num is 0 or 1 the loop body never runs and the weapon gets no flames.
-                for (int i = 1; i < num; i++)
+                // When flameCount is 0 or 1 the loop body never runs and the weapon gets no flames.
+                for (int i = 1; i < flameCount; i++)
                 {
                     MatrixFrame frame = new MatrixFrame(Mat3.Identity, new Vec3(0f, 0f, 0f)).Elevate(i * 0.1f);
                     ParticleSystem particleSystem = ParticleSystem.CreateParticleSystemAttachedToEntity("psys_game_burning_agent", weaponEntityFromEquipmentSlot, ref frame);
@@ -122,11 +122,11 @@ namespace DemonicTroop
             {
                 if (!_Initialize)
                 {
-                    Initilize();
+                    Initialize();
                 }
                 if (listOnOF.Count > 0)
                 {
-                    // A copy is iterated because setAbaliies removes entries from listOnOF while
+                    // A copy is iterated because setAbilities removes entries from listOnOF while
                     // the loop runs.
                     foreach (KeyValuePair<int, Kensei> keyValuePair in new List<KeyValuePair<int, Kensei>>(listOnOF))
                     {
@@ -134,7 +134,7 @@ namespace DemonicTroop
                         // Each teleported agent's powers last until its 3.5 second timer ends.
                         if (value.invulTimer.Check(false))
                         {
-                            setAbaliies(false, value);
+                            setAbilities(false, value);
                         }
                     }
                 }
@@ -180,13 +180,13 @@ namespace DemonicTroop
         /// </summary>
         public static Mat3 LookAtWorld(in Vec3 At, in Vec3 Eye)
         {
-            Vec3 normalizedCopy = (At - Eye).NormalizedCopy();
-            Vec3 normalizedCopy2 = Vec3.CrossProduct(normalizedCopy, Vec3.Up).NormalizedCopy();
-            Vec3 vec = Vec3.CrossProduct(normalizedCopy2, normalizedCopy);
-            normalizedCopy2.w = -Vec3.DotProduct(normalizedCopy2, Eye);
-            normalizedCopy.w = -Vec3.DotProduct(normalizedCopy, Eye);
-            vec.w = -Vec3.DotProduct(vec, Eye);
-            return new Mat3(normalizedCopy2, normalizedCopy, vec);
+            Vec3 forward = (At - Eye).NormalizedCopy();
+            Vec3 side = Vec3.CrossProduct(forward, Vec3.Up).NormalizedCopy();
+            Vec3 up = Vec3.CrossProduct(side, forward);
+            side.w = -Vec3.DotProduct(side, Eye);
+            forward.w = -Vec3.DotProduct(forward, Eye);
+            up.w = -Vec3.DotProduct(up, Eye);
+            return new Mat3(side, forward, up);
         }
         /// <summary>
         /// Turns one shot of the configured ammo into a delayed volley, one extra missile per
@@ -317,7 +317,7 @@ namespace DemonicTroop
                         k = attackerAgent,
                         w = missile.Weapon
                     };
-                    setAbaliies(true, kensei);
+                    setAbilities(true, kensei);
                     attackerAgent.TeleportToPosition(missile.GetPosition());
                     this.missile.Remove(attackerAgent.Index);
                 }
@@ -338,17 +338,17 @@ namespace DemonicTroop
             {
                 return;
             }
-            string text = affectorAgent.Name.ToString();
+            string affectorName = affectorAgent.Name.ToString();
             // Any hit that deals damage from this named troop slows the target to 0.9 of its
             // speed.
-            if (text == "Hachiman Bushi" && damage != 0)
+            if (affectorName == "Hachiman Bushi" && damage != 0)
             {
                 affectedAgent.SetMaximumSpeedLimit(0.9f, true);
             }
             // Only hits over 5 damage count. The first hit creates the record and the third one
             // sets the target alight. Later hits keep raising hitbar past 3 without setting it
             // alight again.
-            if (text.Contains("flaming") && affectedAgent.IsHuman && affectedAgent.IsEnemyOf(affectorAgent) && damage > 5)
+            if (affectorName.Contains("flaming") && affectedAgent.IsHuman && affectedAgent.IsEnemyOf(affectorAgent) && damage > 5)
             {
                 if (BurningEffets.ContainsKey(affectedAgent))
                 {
@@ -362,8 +362,8 @@ namespace DemonicTroop
                         {
                             // Every listed bone gets its own campfire particle. Only the last one
                             // stays referenced in particles.
-                            MatrixFrame frame2 = new MatrixFrame(Mat3.Identity, new Vec3(0f, 0f, 0f)).Elevate(0.6f);
-                            burningEffet.particles = ParticleSystem.CreateParticleSystemAttachedToEntity("psys_campfire", affectedAgent.AgentVisuals.GetEntity(), ref frame2);
+                            MatrixFrame frame = new MatrixFrame(Mat3.Identity, new Vec3(0f, 0f, 0f)).Elevate(0.6f);
+                            burningEffet.particles = ParticleSystem.CreateParticleSystemAttachedToEntity("psys_campfire", affectedAgent.AgentVisuals.GetEntity(), ref frame);
                             skeleton.AddComponentToBone(_BoneIndexes[i], burningEffet.particles);
                         }
                         // A burning agent loses all morale.
@@ -385,10 +385,10 @@ namespace DemonicTroop
         }
         private void ProcessKeyValue(int agtIndex)
         {
-            Kensei kxl;
-            if (listOnOF.TryGetValue(agtIndex, out kxl))
+            Kensei kensei;
+            if (listOnOF.TryGetValue(agtIndex, out kensei))
             {
-                setAbaliies(false, kxl);
+                setAbilities(false, kensei);
             }
             if (missile.ContainsKey(agtIndex))
             {
@@ -412,9 +412,9 @@ namespace DemonicTroop
         /// already there. With OnOf false, the speed drops to 0.5, the thrown weapon is equipped
         /// back in Weapon1, and the light is removed.
         /// </summary>
-        private static void setAbaliies(bool OnOf, Kensei kxl)
+        private static void setAbilities(bool OnOf, Kensei kensei)
         {
-            Agent agent = kxl.k;
+            Agent agent = kensei.k;
             if (agent == null)
             {
                 return;
@@ -424,15 +424,15 @@ namespace DemonicTroop
                 agent.SetMaximumSpeedLimit(2f, true);
                 if (config.Effect)
                 {
-                    Light ptr = Light.CreatePointLight(_Radius);
-                    ptr.Intensity = _Intensity;
-                    ptr.LightColor = new Vec3(0f, 127f, 14f);
-                    ptr.SetLightFlicker(255f, 3.5f);
-                    agent.AgentVisuals.GetSkeleton().AddComponentToBone(Game.Current.HumanMonster.HeadLookDirectionBoneIndex, ptr);
-                    kxl.l = ptr;
+                    Light light = Light.CreatePointLight(_Radius);
+                    light.Intensity = _Intensity;
+                    light.LightColor = new Vec3(0f, 127f, 14f);
+                    light.SetLightFlicker(255f, 3.5f);
+                    agent.AgentVisuals.GetSkeleton().AddComponentToBone(Game.Current.HumanMonster.HeadLookDirectionBoneIndex, light);
+                    kensei.l = light;
                 }
-                kxl.invulTimer = new MissionTimer(3.5f);
-                listOnOF.Add(agent.Index, kxl);
+                kensei.invulTimer = new MissionTimer(3.5f);
+                listOnOF.Add(agent.Index, kensei);
                 return;
             }
             // An inactive agent is never removed from listOnOF, so its timer keeps firing this
@@ -442,13 +442,13 @@ namespace DemonicTroop
                 listOnOF.Remove(agent.Index);
                 agent.SetInvulnerable(false);
                 agent.SetMaximumSpeedLimit(0.5f, true);
-                agent.EquipWeaponWithNewEntity(EquipmentIndex.Weapon1, ref kxl.w);
+                agent.EquipWeaponWithNewEntity(EquipmentIndex.Weapon1, ref kensei.w);
             }
-            if (kxl.l != null && agent.IsActive())
+            if (kensei.l != null && agent.IsActive())
             {
                 try
                 {
-                    agent.AgentVisuals.GetSkeleton().RemoveComponent(kxl.l);
+                    agent.AgentVisuals.GetSkeleton().RemoveComponent(kensei.l);
                 }
                 catch (Exception ex)
                 {
