@@ -57,7 +57,7 @@ namespace DemonicTroop
         protected override void OnGameStart(Game game, IGameStarter gameStarter)
         {
             // The behavior is added only to campaign games.
-            if (game.GameType is Campaign campaign)
+            if (game.GameType is Campaign)
             {
                 ((CampaignGameStarter)gameStarter).AddBehavior(new CustomTroops(config));
             }

@@ -82,7 +82,7 @@ namespace DemonicTroop
                 Skeleton skl = agent.AgentVisuals.GetSkeleton();
                 // One flame emitter per 15 length units, rounded: a weapon of length 100 gives 7,
                 // and the loop below places 6 of them, starting at index 1.
-                int flameCount = (int)Math.Round((double)(wielded.GetWeaponStatsData()[0].WeaponLength / 15f));
+                int flameCount = (int)Math.Round(wielded.GetWeaponStatsData()[0].WeaponLength / 15f);
                 WeaponOnFire(agent, EquipmentIndex.WeaponItemBeginSlot, skl, flameCount);
                 WeaponOnFire(agent, EquipmentIndex.Weapon1, skl, flameCount);
             }
@@ -216,7 +216,7 @@ namespace DemonicTroop
                 // With N rounds left, missiles go out at 0, 0.27, 0.54 ... seconds. Each gets
                 // normal noise with scale 5 on every axis of the velocity, and its length becomes
                 // the launch speed.
-                for (int i = 0; i < (int)amount; i++)
+                for (int i = 0; i < amount; i++)
                 {
                     Vec3 direction = velocity;
                     float bsp = ammoWeapon.CurrentUsageItem.MissileSpeed;
@@ -239,7 +239,7 @@ namespace DemonicTroop
                         Rigd = hasRigidBody,
                         obj = null,
                         idx = forcedMissileIndex,
-                        ShootTimer = new MissionTimer((float)i * 0.27f)
+                        ShootTimer = new MissionTimer(i * 0.27f)
                     };
                     Shoot.Add(machinGun);
                 }
